@@ -35,7 +35,7 @@ namespace TMPro
         public void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false)
         {
             var f = TMP_Settings.fallbackFontAssets?.FirstOrDefault();
-            if (f != null) f.glyphTable.AddRange(m_text.Select(c => (uint)c).Distinct().Except(f.glyphTable).ToList());
+            if (f != null) f.glyphTable.AddRange(m_text.Select(c => (uint)c).Except(f.glyphTable).ToList());
         }
 
         // The mesh is built again on the next render; nothing is drawn here.
