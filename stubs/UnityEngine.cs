@@ -11,17 +11,16 @@ namespace UnityEngine
 {
     public class Object
     {
-        static readonly List<Object> All = new List<Object>();
+        internal static readonly List<Object> All = new List<Object>();
         readonly int _id;
         public virtual string name { get; set; }
         public Object() { _id = All.Count + 1; All.Add(this); }
         public int GetInstanceID() => _id;
-        internal static T[] FindAll<T>() => All.OfType<T>().ToArray();
     }
 
     public static class Resources
     {
-        public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.FindAll<T>();
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.All.OfType<T>().ToArray();
     }
 
     public class GameObject : Object
@@ -76,9 +75,10 @@ namespace UnityEngine
         public static void Run(float seconds)
         {
             float end = time + seconds;
-            while (Waiting.Count > 0 && Waiting.Min(w => w.At) <= end)
+            while (Waiting.Count > 0)
             {
                 var next = Waiting.MinBy(w => w.At);
+                if (next.At > end) break;
                 Waiting.Remove(next);
                 time = next.At;
                 Resume(next.Routine);

@@ -94,7 +94,7 @@ public class PluginTests
         Assert.Same(Plugin.ThaiFont, TMP_Settings.fallbackFontAssets[0]);
     }
 
-    static List<OTL_FeatureTag> Features(TMP_Text t) => (List<OTL_FeatureTag>)typeof(TMP_Text).GetField("m_ActiveFontFeatures", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(t);
+    static List<OTL_FeatureTag> Features(TMP_Text t) => (List<OTL_FeatureTag>)AccessTools.Field(typeof(TMP_Text), "m_ActiveFontFeatures").GetValue(t);
 
     [Fact]
     public void MarkPlacement_EveryTextGetsMarkAndMkmk_FeaturesReimportedAsGlyphsGrow()
