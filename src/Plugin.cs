@@ -203,34 +203,34 @@ namespace RestoryThai
 
                 int withFeat = 0, total = 0;
                 // If the field can't be found, every text counts as lacking the features.
-                var flds = AccessTools.Field(typeof(TMP_Text), "m_ActiveFontFeatures");
+                var fld = AccessTools.Field(typeof(TMP_Text), "m_ActiveFontFeatures");
                 foreach (var tmp in Resources.FindObjectsOfTypeAll<TMP_Text>())
                 {
                     total++;
-                    var l = (flds != null ? flds.GetValue(tmp) : null) as List<OTL_FeatureTag>;
+                    var l = (fld != null ? fld.GetValue(tmp) : null) as List<OTL_FeatureTag>;
                     if (l != null && l.Contains(OTL_FeatureTag.mark) && l.Contains(OTL_FeatureTag.mkmk)) withFeat++;
                 }
                 L.LogInfo($"[ReStoryThai] diag: TMP_Text {withFeat}/{total} have mark+mkmk");
 
-                int uiv = 0, uit = 0;
+                int uiTotal = 0, uiThai = 0;
                 foreach (var t in Resources.FindObjectsOfTypeAll<Text>())
                 {
-                    uiv++;
+                    uiTotal++;
                     if (!HasThai(t.text)) continue;
-                    uit++;
+                    uiThai++;
                     // Only the first five Thai strings are logged.
-                    if (uit <= 5) L.LogInfo($"[ReStoryThai] diag: UI.Text '{Trim(t.text)}' font={t.font?.name} " +
+                    if (uiThai <= 5) L.LogInfo($"[ReStoryThai] diag: UI.Text '{Trim(t.text)}' font={t.font?.name} " +
                         $"dynamic={t.font?.dynamic} obj={t.gameObject.name}");
                 }
-                L.LogInfo($"[ReStoryThai] diag: UI.Text total={uiv} withThai={uit}");
-                int tmpT = 0;
+                L.LogInfo($"[ReStoryThai] diag: UI.Text total={uiTotal} withThai={uiThai}");
+                int tmpThai = 0;
                 foreach (var tmp in Resources.FindObjectsOfTypeAll<TMP_Text>())
                 {
                     if (!HasThai(tmp.text)) continue;
-                    tmpT++;
-                    if (tmpT <= 5) L.LogInfo($"[ReStoryThai] diag: TMP '{Trim(tmp.text)}' font={tmp.font?.name} obj={tmp.gameObject.name}");
+                    tmpThai++;
+                    if (tmpThai <= 5) L.LogInfo($"[ReStoryThai] diag: TMP '{Trim(tmp.text)}' font={tmp.font?.name} obj={tmp.gameObject.name}");
                 }
-                L.LogInfo($"[ReStoryThai] diag: TMP withThai={tmpT}");
+                L.LogInfo($"[ReStoryThai] diag: TMP withThai={tmpThai}");
             }
             catch (Exception e) { L.LogError("diag: " + e); }
         }
