@@ -348,8 +348,7 @@ namespace RestoryThai
                 if (tanks) { try { TranslateTanksLabel(tmp); } catch { } }
                 var feats = fld.GetValue(tmp) as List<OTL_FeatureTag>;
                 if (feats == null) continue;
-                bool has = feats.Contains(OTL_FeatureTag.mark) && feats.Contains(OTL_FeatureTag.mkmk);
-                if (has) continue;
+                if (feats.Contains(OTL_FeatureTag.mark) && feats.Contains(OTL_FeatureTag.mkmk)) continue;
                 EnableMarkFeatures(feats);
                 // If the mesh rebuild throws, the text is marked dirty so it rebuilds later;
                 // either way it counts toward n.
