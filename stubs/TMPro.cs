@@ -59,7 +59,6 @@ namespace TMPro
         public bool getFontFeatures;
         public List<uint> glyphTable = new List<uint>();
         public TMP_FontFeatureTable fontFeatureTable = new TMP_FontFeatureTable();
-        HashSet<(uint, uint)> m_MarkToBaseLookup, m_MarkToMarkLookup;
 
         // An asset for a font file that exists, else null; its glyphs are added as texts render.
         public static TMP_FontAsset CreateFontAsset(string fontFilePath, int faceIndex, int samplingPointSize, int atlasPadding,
@@ -74,7 +73,8 @@ namespace TMPro
             fontFeatureTable.MarkToMarkAdjustmentRecords = marks.SelectMany(a => marks.Where(m => m != a).Select(m => (a, m))).ToList();
         }
 
-        void InitializeMarkToBaseAdjustmentRecordsLookupDictionary() => m_MarkToBaseLookup = fontFeatureTable.MarkToBaseAdjustmentRecords.ToHashSet();
-        void InitializeMarkToMarkAdjustmentRecordsLookupDictionary() => m_MarkToMarkLookup = fontFeatureTable.MarkToMarkAdjustmentRecords.ToHashSet();
+        // The renderer reads the records through these lookups; nothing is drawn here, so there is none to rebuild.
+        void InitializeMarkToBaseAdjustmentRecordsLookupDictionary() { }
+        void InitializeMarkToMarkAdjustmentRecordsLookupDictionary() { }
     }
 }
